@@ -916,7 +916,7 @@ public class TPSA_PlayerController : MonoBehaviour
 				
 				// 2 : update the count to end the prediction at the point
 				// of where the prediction hit something
-				PredictionLine.SetVertexCount(i);
+				PredictionLine.SetVertexCount(i + 1);
 				
 				// 3 : break out of the loop as there is no need to find
 				// more prediction points
@@ -1043,6 +1043,7 @@ public class TPSA_PlayerController : MonoBehaviour
         if (isPassingOver) { return false; }
 
         RaycastHit hit;
+        RaycastHit checkHit;
         float distanceToRayCast = 1;
 
         //Calculate global player scale
@@ -1088,7 +1089,7 @@ public class TPSA_PlayerController : MonoBehaviour
 
                 //Second raycast to check if player is right 
                 //next to the steping object
-                bool hitMiddle = Physics.Raycast(pMiddle, PTransform.forward, out hit, distanceToRayCast);
+                bool hitMiddle = Physics.Raycast(pMiddle, PTransform.forward, out checkHit, distanceToRayCast);
 
                 if (!hitMiddle && jumpType == "JumpOver")
                 {
@@ -1114,7 +1115,7 @@ public class TPSA_PlayerController : MonoBehaviour
                 {
                     //Second raycast to check if player is right 
                     //just on top of the climbing object
-                    bool hitUpper = Physics.Raycast(pTop, PTransform.forward, out hit, distanceToRayCast);
+                    bool hitUpper = Physics.Raycast(pTop, PTransform.forward, out checkHit, distanceToRayCast);
 
                     if (!hitUpper && hitMiddle && jumpType == "JumpWall")
                     {
