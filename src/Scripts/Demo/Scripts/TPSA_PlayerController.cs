@@ -108,7 +108,7 @@ public class TPSA_PlayerController : MonoBehaviour
 
     void Awake()
     {
-        //Find TDSA_AimController if none provided
+        //Find TPSA_AimController if none provided
         if (AimController == null)
         {
             AimController = gameObject.GetComponent<TPSA_AimController>();
@@ -368,23 +368,23 @@ public class TPSA_PlayerController : MonoBehaviour
 
     void FallLand()
     {
-        bool CHKFALL = false;
+        bool isFalling = false;
         if (!IsGrounded &&
             currentStateInfoTag(0) != RollHashTag)
         {
             //not grounded so we are in the air
             landed = false;
-            CHKFALL = true;
+            isFalling = true;
         }
 
-        if (CHKFALL && !wasFalling)
+        if (isFalling && !wasFalling)
         {
             wasFalling = true;
         }
 
-        if (PAnimator.GetBool("Fall") != CHKFALL)
+        if (PAnimator.GetBool("Fall") != isFalling)
         {
-            PAnimator.SetBool("Fall", CHKFALL);
+            PAnimator.SetBool("Fall", isFalling);
         }
 
         if (wasFalling && IsGrounded)
@@ -802,13 +802,13 @@ public class TPSA_PlayerController : MonoBehaviour
         Vector3 rhs = PTransform.position + -PTransform.right * 0.9f;
         rhs.y += 0.8f;
 
-        bool grounded = false;
+        bool reachLimit = false;
 
         //Raycast in the forward direction Left Hand Side
         RaycastHit hit;
         if (!Physics.Raycast(lhs, PTransform.forward, out hit, 1f))
         {
-            grounded = true;
+            reachLimit = true;
 
             //Set idle cover standing flag
             PAnimator.SetFloat("HorizontalSpeed", 0, 0.9f, Time.deltaTime);
@@ -818,14 +818,14 @@ public class TPSA_PlayerController : MonoBehaviour
             //If player pull to right side then allow movement
             if (CurrentHorizontalSpeed < -0.05f)
             {
-                grounded = false;
+                reachLimit = false;
             }
         }
 
         //Raycast in the forward direction Right Hand Side
         if (!Physics.Raycast(rhs, PTransform.forward, out hit, 1f))
         {
-            grounded = true;
+            reachLimit = true;
 
             //Set idle cover standing flag
             PAnimator.SetFloat("HorizontalSpeed", 0, 0.9f, Time.deltaTime);
@@ -835,7 +835,7 @@ public class TPSA_PlayerController : MonoBehaviour
             //If player pull to left side then allow movement
             if (CurrentHorizontalSpeed > 0.05f)
             {
-                grounded = false;
+                reachLimit = false;
             }
         }
 
@@ -853,12 +853,12 @@ public class TPSA_PlayerController : MonoBehaviour
         }
 
         //Just in case player is moving backwards
-        if (!grounded)
+        if (!reachLimit)
         {
             PAnimator.SetInteger("CoverSide", 0);
         }
 
-        reachCoverLimit = grounded;
+        reachCoverLimit = reachLimit;
     }
 
 	IEnumerator waitThrowGrenade()
@@ -1076,16 +1076,16 @@ public class TPSA_PlayerController : MonoBehaviour
             }
 
             //Object has TPSA_JumpObject component so, get it's jump type
-            string pJumpTypeBak = System.Enum.GetName(typeof(TPSA_Jump.Type), jumper.JumpType);
+            string objectJumpType = System.Enum.GetName(typeof(TPSA_Jump.Type), jumper.JumpType);
             jumper = null;
             
-            if (pJumpTypeBak.Length > 1)
+            if (objectJumpType.Length > 1)
             {
                 Transform hitTransform = hit.transform;
                 float tScale = hitTransform.lossyScale.y / 2;
                 jumpHeight = pHalf - tScale;
                 jumpHeight = PTransform.position.y + jumpHeight;
-                jumpType = pJumpTypeBak;
+                jumpType = objectJumpType;
 
                 //Second raycast to check if player is right 
                 //next to the steping object
