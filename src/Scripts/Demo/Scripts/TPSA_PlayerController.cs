@@ -934,10 +934,9 @@ public class TPSA_PlayerController : MonoBehaviour
 
     Vector3 GetTargetPosition()
     {
-        Vector3 target = new Vector3(PCamera.AimTarget.position.x + 1.8f,
-                                     PCamera.AimTarget.position.y + 1.8f,
-                                     PCamera.AimTarget.position.z + 1.8f);
-        return target;
+        return new Vector3(PCamera.AimTarget.position.x + 1.8f,
+                           PCamera.AimTarget.position.y + 1.8f,
+                           PCamera.AimTarget.position.z + 1.8f);
     }
 
 	Vector3 GetTrajectoryPoint(Vector3 startingPosition, Vector3 initialVelocity, float timestep, float lob, Vector3 gravity)
@@ -961,10 +960,8 @@ public class TPSA_PlayerController : MonoBehaviour
 		float timestep = lob * steps;
 		
 		Vector3 stepDrop = physicsTimeStep * physicsTimeStep * gravity;
-		Vector3 target = targetPosition;
-		Vector3 start = startingPosition;
 		
-		Vector3 result = (start + (timestep * timestep + timestep) * stepDrop / 2f - target) * -1f / timestep; 
+		Vector3 result = (startingPosition + (timestep * timestep + timestep) * stepDrop / 2f - targetPosition) * -1f / timestep; 
 		result /= physicsTimeStep;
 		
 		return result;
@@ -1053,10 +1050,6 @@ public class TPSA_PlayerController : MonoBehaviour
 
         //Update the top, middle and bottom player's points
         setPlayerPoints();
-        //Save points in local vars
-        Vector3 pTop = this.pTop;
-        Vector3 pDown = this.pDown;
-        Vector3 pMiddle = this.pMiddle;
 
         //Raycast in the player forward direction to found the collision object
         if (Physics.Raycast(pDown, PTransform.forward, out hit, distanceToRayCast))
@@ -1077,7 +1070,6 @@ public class TPSA_PlayerController : MonoBehaviour
 
             //Object has TPSA_JumpObject component so, get it's jump type
             string objectJumpType = System.Enum.GetName(typeof(TPSA_Jump.Type), jumper.JumpType);
-            jumper = null;
             
             if (objectJumpType.Length > 1)
             {
@@ -1166,12 +1158,11 @@ public class TPSA_PlayerController : MonoBehaviour
 
     void ApplyJumpHeight()
     {
-        float targetJumpHeight = jumpHeight;
         float playerTime = currentAnimationTime(0);
 
         if (playerTime > 0 && playerTime < 0.1f)
         {
-            Vector3 targetPos = new Vector3(PTransform.position.x, targetJumpHeight, PTransform.position.z);
+            Vector3 targetPos = new Vector3(PTransform.position.x, jumpHeight, PTransform.position.z);
             PTransform.position = Vector3.Lerp(PTransform.position, targetPos, 0.09f);
         }
     }
@@ -1410,14 +1401,12 @@ public class TPSA_PlayerController : MonoBehaviour
 
     int currentStateInfoTag(int layer)
     {
-        int hash = PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash;
-        return hash;
+        return PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash;
     }
 
     float currentAnimationTime(int layer)
     {
-        float animTime = PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
-        return animTime;
+        return PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
     }
 
     /// <summary>
